@@ -87,8 +87,9 @@ namespace VoiceRecorder
 
                         Socket socket = new Socket(AddressFamily.InterNetwork,
                                                      SocketType.Stream, ProtocolType.Tcp);
-                        // One event-args object carries the connect and then the send, so the file
-                        // bytes are set as its buffer before connecting.
+                        // One event-args object carries the connect and then the send. The file
+                        // bytes are set as its buffer with a count of zero, so the connect sends
+                        // nothing and the send, which takes the whole buffer, sends the file once.
                         SocketAsyncEventArgs socketEventArg = new SocketAsyncEventArgs();
                         Stream fileStream = null;
                         using (IsolatedStorageFile file = IsolatedStorageFile.GetUserStoreForApplication())
@@ -109,7 +110,7 @@ namespace VoiceRecorder
                         byte[] byteValue = StreamToBytes(fileStream);
                         if (byteValue != null)
                         {
-                            socketEventArg.SetBuffer(byteValue, 0, byteValue.Length);
+                            socketEventArg.SetBuffer(byteValue, 0, 0);
                             uploadCheckBlk.Text = "正在连接服务端";
                             socketEventArg.Completed +=
                             new EventHandler<SocketAsyncEventArgs>(SocketAsyncEventArgs_Completed);
@@ -189,6 +190,7 @@ namespace VoiceRecorder
                         {
                             uploadCheckBlk.Text = "正在发送文件，请稍候";
                         });
+                        e.SetBuffer(0, e.Buffer.Length);
                         // SendAsync returning false means it finished synchronously and Completed
                         // will not fire, so the handler is called directly.
                         bool sendResult = socket.SendAsync(e);

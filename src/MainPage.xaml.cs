@@ -48,6 +48,8 @@ namespace VoiceRecorder
         public MainPage()
         {
             InitializeComponent();
+            // 首次使用时询问是否允许锁屏录音
+            lockCheck();
             // 加载用户设置
             loadSettings();
             // 计时设置

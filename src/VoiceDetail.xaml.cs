@@ -20,7 +20,12 @@ namespace VoiceRecorder
         {
             // Name layout is date_time_hourMin_ticks_vc[custom].wav, so part 0 is yyyy-MM-dd and
             // part 2 is HH-mm, shown as HH:mm.
-            fileFullName = NavigationContext.QueryString["fileFullName"];
+            // Loaded comes again each time the page is returned to; the name is taken from the
+            // query only the first time, so a rename made on this page is kept.
+            if (fileFullName.Length == 0)
+            {
+                fileFullName = NavigationContext.QueryString["fileFullName"];
+            }
             string date = fileFullName.Split(new char[] { '_' })[0];
             string time = fileFullName.Split(new char[] { '_' })[2];
             time = time.Replace("-", ":");
