@@ -120,7 +120,12 @@ namespace VoiceRecorder
                             socketEventArg.UserToken = socket; //把这个Socket设为一个标记
                             try
                             {
-                                socket.ConnectAsync(socketEventArg);
+                                // As with SendAsync, false means the connect finished synchronously
+                                // and Completed will not fire, so the handler is called directly.
+                                if (!socket.ConnectAsync(socketEventArg))
+                                {
+                                    SocketAsyncEventArgs_Completed(socket, socketEventArg);
+                                }
                             }
                             catch (SocketException e)
                             {
