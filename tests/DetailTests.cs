@@ -46,7 +46,7 @@ namespace VoiceRecorder.Tests
             Run("back", "tap fileTrans");
             Assert.Contains("[Page] /VoiceRecorder;component/FileTransfer.xaml?fileFullName=" + renamed, Output);
             Run("back", "tap refreshList");
-            Assert.Contains("row 0: playBtn=Images/play.png | memo |", Show());
+            Assert.Contains("row 0: playBtn=Images/play.png | memo (White) |", Show());
         }
 
         [Fact]

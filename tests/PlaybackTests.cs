@@ -3,7 +3,6 @@ using System.Linq;
 using System.Windows.Controls;
 using System.Windows.Media;
 using Microsoft.Phone.Shell;
-using VoiceRecorder.Object;
 using WindowsPhone;
 using Xunit;
 
@@ -83,11 +82,11 @@ namespace VoiceRecorder.Tests
 
             Run("select voiceListBox 0", "select voiceListBox 1");
 
-            VoiceRecordObj[] rows = Find<ListBox>("voiceListBox").ItemsSource.Cast<VoiceRecordObj>().ToArray();
-            Assert.Equal("White", rows[0].FontColor);
-            Assert.Equal("#FF1BA1E2", rows[1].FontColor);
+            string shown = Show();
+            Assert.Contains("row 0: " + PlayImage + " | 09-15 (White) | 2026-12-02 (White) | 09-15-20 (White) | 2 秒 (White) |", shown);
+            Assert.Contains("row 1: " + PlayImage + " | 08-30 (#FF1BA1E2) | 2026-12-01 (#FF1BA1E2) | 08-30-00 (#FF1BA1E2) | 1 秒 (#FF1BA1E2) |", shown);
             Assert.Equal(1000, Find<Slider>("mediaSlider").Maximum);
-            Assert.Contains("leftTime: -00:01", Show());
+            Assert.Contains("leftTime: -00:01", shown);
             Assert.All(Phone.Page.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>(), button => Assert.True(button.IsEnabled));
         }
 

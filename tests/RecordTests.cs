@@ -86,14 +86,14 @@ namespace VoiceRecorder.Tests
 
             Start("tap vlistBtn");
             string shown = Show();
-            Assert.Contains("row 0: playBtn=Images/play.png | memo | 2026-12-02 | 09-15-20 | 1 分 5 秒 | detailBtn=详情", shown);
-            Assert.Contains("row 1: playBtn=Images/play.png | 08-30 | 2026-12-01 | 08-30-00 | 3 秒 | detailBtn=详情", shown);
+            Assert.Contains("row 0: playBtn=Images/play.png | memo (White) | 2026-12-02 (White) | 09-15-20 (White) | 1 分 5 秒 (White) | detailBtn=详情", shown);
+            Assert.Contains("row 1: playBtn=Images/play.png | 08-30 (White) | 2026-12-01 (White) | 08-30-00 (White) | 3 秒 (White) | detailBtn=详情", shown);
             Assert.DoesNotContain("isListTextBlock", shown);
 
             StoreRecording(new DateTime(2026, 12, 3, 10, 0, 0), 1);
             Run("tap refreshList");
 
-            Assert.Contains("row 0: playBtn=Images/play.png | 10-00 | 2026-12-03 | 10-00-00 | 1 秒", Show());
+            Assert.Contains("row 0: playBtn=Images/play.png | 10-00 (White) | 2026-12-03 (White) | 10-00-00 (White) | 1 秒 (White)", Show());
         }
 
         [Fact]

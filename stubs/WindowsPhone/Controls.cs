@@ -63,6 +63,7 @@ namespace System.Windows.Controls
     public class TextBlock : FrameworkElement
     {
         public string Text { get; set; } = "";
+        public string Foreground { get; set; }
     }
 
     public class Image : FrameworkElement

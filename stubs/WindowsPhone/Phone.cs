@@ -269,7 +269,7 @@ namespace WindowsPhone
             switch (element)
             {
                 case TextBlock block:
-                    return block.Text;
+                    return block.Text + (block.Foreground == null ? "" : " (" + block.Foreground + ")");
                 case TextBox box:
                     return box.Text;
                 case ToggleSwitch toggle:

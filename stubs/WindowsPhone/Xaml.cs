@@ -1,7 +1,8 @@
 // Stand-in for the Windows Phone runtime's XAML reader: builds an app's embedded view into objects.
 // Elements come from the presentation xmlns and each clr-namespace, x:Name registers a name, events
 // are wired to the component's method of that name, {Binding Path} follows the DataContext one way,
-// and property elements are set or filled. Layout, fonts, colours and {StaticResource} are skipped.
+// and property elements are set or filled. A text's Foreground is kept as the colour's text; layout,
+// fonts, other colours and {StaticResource} are skipped.
 using System;
 using System.Collections;
 using System.Collections.Generic;
