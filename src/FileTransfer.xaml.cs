@@ -69,13 +69,15 @@ namespace VoiceRecorder
                 }
                 else
                 {
+                    // A null result means there is no network, which checkNet has already told
+                    // the user before going back.
                     string net = checkNet();
-                    if (!net.Equals("wifi"))
+                    if (net != null && !net.Equals("wifi"))
                     {
                         MessageBox.Show("手机无线Wifi未连接，请检查！");
                         GoBack();
                     }
-                    else
+                    else if (net != null)
                     {
                         //创建DnsEndPoint。指定主机和端口
                         string host = _host;
@@ -108,6 +110,10 @@ namespace VoiceRecorder
                         // If the file could not be opened the stream is null, no bytes are read,
                         // and no connection is attempted.
                         byte[] byteValue = StreamToBytes(fileStream);
+                        if (fileStream != null)
+                        {
+                            fileStream.Close();
+                        }
                         if (byteValue != null)
                         {
                             socketEventArg.SetBuffer(byteValue, 0, 0);
@@ -170,13 +176,18 @@ namespace VoiceRecorder
                     });
                 }
 
-                // On failure the socket is closed only if it ever connected.
+                // On failure the socket is shut down only if it ever connected, and closed in
+                // either case.
                 if (e.UserToken != null)
                 {
                     Socket socket = e.UserToken as Socket;
                     if (socket != null && socket.Connected)
                     {
                         socket.Shutdown(SocketShutdown.Both);
+                        socket.Close();
+                    }
+                    else if (socket != null)
+                    {
                         socket.Close();
                     }
                 }
@@ -264,7 +275,8 @@ namespace VoiceRecorder
         }
         
         /// <summary>
-        /// Returns "wifi", "mobile" or an empty string; only "wifi" lets the transfer go on.
+        /// Returns "wifi", "mobile" or an empty string; only "wifi" lets the transfer go on. With no
+        /// network at all it tells the user, goes back and returns null.
         /// </summary>
         private string checkNet() 
         {
@@ -277,7 +289,7 @@ namespace VoiceRecorder
                 {
                     netState = "wifi";
                 }
-                else if(strNetType.Equals("MobileBroadbandGsm") || strNetType.Equals("MobileBroadbandCdma ")) 
+                else if(strNetType.Equals("MobileBroadbandGsm") || strNetType.Equals("MobileBroadbandCdma")) 
                 {
                     netState = "mobile";
                 }
@@ -286,6 +298,7 @@ namespace VoiceRecorder
             {
                 MessageBox.Show("当前无可用网络，请检查网络！", "提示", MessageBoxButton.OK);
                 GoBack();
+                netState = null;
             }
             return netState;
         }

@@ -448,8 +448,10 @@ namespace VoiceRecorder
         {
             //锁屏
             PhoneApplicationFrame rootFrame = (PhoneApplicationFrame)Application.Current.RootVisual;
-            // Subscribes on every Loaded event, so returning to this page adds another pair of
-            // handlers to the root frame.
+            // Loaded comes again each time the page is returned to, so the handlers are removed
+            // before they are added, and the root frame holds one pair.
+            rootFrame.Obscured -= new EventHandler<ObscuredEventArgs>(frame_Obscured);
+            rootFrame.Unobscured -= new EventHandler(frame_Unobscured);
             rootFrame.Obscured += new EventHandler<ObscuredEventArgs>(frame_Obscured);
             rootFrame.Unobscured += new EventHandler(frame_Unobscured);
         }

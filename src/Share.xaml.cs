@@ -21,6 +21,8 @@ namespace VoiceRecorder
         /// </summary>
         private String fileFullName = String.Empty;
         private LiveConnectClient client;
+        // The file being uploaded; it is closed when the upload completes.
+        private System.IO.Stream strm;
         private ObservableCollection<SkyDriveObj> contentList = new ObservableCollection<SkyDriveObj>();
 
         public Share()
@@ -37,7 +39,7 @@ namespace VoiceRecorder
             if (e.Status == LiveConnectSessionStatus.Connected)
             {
                 // Returns "wifi", "mobile", or an empty string when the interface type matches
-                // neither.
+                // neither; null when there is no network, after it has told the user and gone back.
                 String checkRsl = checkNet();
                 String promptMsg = String.Empty;
                 if (checkRsl != null)
@@ -45,6 +47,10 @@ namespace VoiceRecorder
                     // A non-Wi-Fi connection adds a suggestion to upload over Wi-Fi to save mobile
                     // data. An empty result adds the same hint.
                     promptMsg = checkRsl.Equals("wifi") ? "" : "建议使用Wifi上传以节省流量！";
+                }
+                else
+                {
+                    return;
                 }
                 uploadCheckBlk.Text = "正在上传至SkyDrive，请稍候";
                 String msg = String.Format("确定上传至SkyDrive？{0}", promptMsg);
@@ -94,7 +100,7 @@ namespace VoiceRecorder
         private void UploadFile()
         {
             String filename = fileFullName;
-            System.IO.Stream strm = null;
+            strm = null;
             // Disposing the store at the end of this block does not close strm, which is still
             // handed to UploadAsync afterwards.
             using (var store = IsolatedStorageFile.GetUserStoreForApplication())
@@ -126,6 +132,7 @@ namespace VoiceRecorder
 
         void uploadClient_UploadCompleted(object sender, LiveOperationCompletedEventArgs e)
         {
+            strm.Close();
             uploadingPanel.Visibility = Visibility.Collapsed;
 
             if (e.Error == null)
@@ -171,7 +178,7 @@ namespace VoiceRecorder
                     {
                         type = "wifi";
                     }
-                    else if (netStatus.Equals("MobileBroadbandGsm") || netStatus.Equals("MobileBroadbandCdma "))
+                    else if (netStatus.Equals("MobileBroadbandGsm") || netStatus.Equals("MobileBroadbandCdma"))
                     {
                         type = "mobile";
                     }
@@ -180,16 +187,17 @@ namespace VoiceRecorder
                 {
                     MessageBox.Show("当前没有网络连接，请检查网络连接！", "提示", MessageBoxButton.OK);
                     GoBack();
+                    type = null;
                 }
             }
             else
             {
                 MessageBox.Show("当前无可用网络，请检查网络！", "提示", MessageBoxButton.OK);
                 GoBack();
+                type = null;
             }
 
-            // Returns an empty string, never null, even after the no-network branches have called
-            // GoBack.
+            // Returns null after the no-network branches have told the user and called GoBack.
             return type;
         }
 

@@ -149,7 +149,7 @@ namespace VoiceRecorder
 
             // The current name is passed, so a rename done on this page is carried to the next
             // page.
-            string uri = String.Format("/VoiceRecorder;component/Share.xaml?fileFullName={0}", fileFullName);
+            string uri = String.Format("/VoiceRecorder;component/Share.xaml?fileFullName={0}", Uri.EscapeDataString(fileFullName));
             NavigationService.Navigate(new Uri(uri, UriKind.Relative));
         }
 
@@ -161,7 +161,7 @@ namespace VoiceRecorder
 
         private void fileTrans_Click(object sender, EventArgs e)
         {
-            string uri = String.Format("/VoiceRecorder;component/FileTransfer.xaml?fileFullName={0}", fileFullName);
+            string uri = String.Format("/VoiceRecorder;component/FileTransfer.xaml?fileFullName={0}", Uri.EscapeDataString(fileFullName));
             NavigationService.Navigate(new Uri(uri, UriKind.Relative));
         }
     }

@@ -136,7 +136,7 @@ namespace VoiceRecorder
             System.Windows.Controls.Button btn = (System.Windows.Controls.Button)sender;
             voiceListBox.SelectedItem = btn.DataContext;
             string filePath = btn.Tag.ToString();
-            string uri = String.Format("/VoiceRecorder;component/VoiceDetail.xaml?fileFullName={0}", filePath);
+            string uri = String.Format("/VoiceRecorder;component/VoiceDetail.xaml?fileFullName={0}", Uri.EscapeDataString(filePath));
             NavigationService.Navigate(new Uri(uri, UriKind.Relative));
         }
         private void setCurFile(string path)
@@ -145,8 +145,12 @@ namespace VoiceRecorder
             {
                 try
                 {
-                    // The stream is kept in a field and never closed, because the media element
-                    // reads from it for as long as it is the source.
+                    // The stream is kept in a field, because the media element reads from it for
+                    // as long as it is the source; the one it replaces is closed first.
+                    if (stream != null)
+                    {
+                        stream.Close();
+                    }
                     stream = m_IsolatedStorage.OpenFile(path, FileMode.Open, FileAccess.Read);
                     myMediaElement.SetSource(stream);
                 }
@@ -242,7 +246,7 @@ namespace VoiceRecorder
             string filePath = btn.Tag.ToString();
             mediaStop();
             voiceListBox.SelectedItem = btn.DataContext;
-            string uri = String.Format("/VoiceRecorder;component/VoiceDetail.xaml?fileFullName={0}", filePath);
+            string uri = String.Format("/VoiceRecorder;component/VoiceDetail.xaml?fileFullName={0}", Uri.EscapeDataString(filePath));
             NavigationService.Navigate(new Uri(uri, UriKind.Relative));
         }
         private void MenuItemDeleteFile_Click(object sender, RoutedEventArgs e)
@@ -271,7 +275,7 @@ namespace VoiceRecorder
             releaseMediaSource();
             VoiceRecordObj vrObj = (VoiceRecordObj)voiceListBox.SelectedItem;
             string filePath = vrObj.FileFullName;
-            string uri = String.Format("/VoiceRecorder;component/Share.xaml?fileFullName={0}", filePath);
+            string uri = String.Format("/VoiceRecorder;component/Share.xaml?fileFullName={0}", Uri.EscapeDataString(filePath));
             NavigationService.Navigate(new Uri(uri, UriKind.Relative));
         }
         private void deleteFile(string fileFullName)
@@ -432,9 +436,13 @@ namespace VoiceRecorder
         /// </summary>
         private void releaseMediaSource()
         {
-            // Clearing the source lets go of the open file before it is deleted or handed to
-            // another page.
+            // Clearing the source and closing its stream let go of the open file before it is
+            // deleted or handed to another page.
             myMediaElement.Source = null;
+            if (stream != null)
+            {
+                stream.Close();
+            }
             updateTimeText("00:00", "00:00");
         }
         private void fileTrans_Click(object sender, EventArgs e)
@@ -443,7 +451,7 @@ namespace VoiceRecorder
             releaseMediaSource();
             VoiceRecordObj vrObj = (VoiceRecordObj)voiceListBox.SelectedItem;
             string filePath = vrObj.FileFullName;
-            string uri = String.Format("/VoiceRecorder;component/FileTransfer.xaml?fileFullName={0}", filePath);
+            string uri = String.Format("/VoiceRecorder;component/FileTransfer.xaml?fileFullName={0}", Uri.EscapeDataString(filePath));
             NavigationService.Navigate(new Uri(uri, UriKind.Relative));
         }
 

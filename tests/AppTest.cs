@@ -112,6 +112,23 @@ namespace VoiceRecorder.Tests
             }
         }
 
+        // Whether the app still holds the stored file open: it then can't be opened for writing.
+        protected static bool HeldOpen(string name)
+        {
+            using (IsolatedStorageFile store = IsolatedStorageFile.GetUserStoreForApplication())
+            {
+                try
+                {
+                    store.OpenFile(name, FileMode.Open, FileAccess.ReadWrite).Dispose();
+                    return false;
+                }
+                catch (IsolatedStorageException)
+                {
+                    return true;
+                }
+            }
+        }
+
         // 16 kHz 16-bit mono samples.
         protected static byte[] Samples(int seconds)
         {

@@ -14,12 +14,13 @@ namespace VoiceRecorder.Tests
         const string PauseImage = "playBtn=Images/appbar.transport.pause.rest.png";
         const string PlayImage = "playBtn=Images/play.png";
         readonly string older;
+        readonly string newer;
 
         public PlaybackTests()
         {
             StoreSettings(false);
             older = StoreRecording(new DateTime(2026, 12, 1, 8, 30, 0), 1);
-            StoreRecording(new DateTime(2026, 12, 2, 9, 15, 20), 2);
+            newer = StoreRecording(new DateTime(2026, 12, 2, 9, 15, 20), 2);
         }
 
         static MediaElement Media
@@ -88,6 +89,8 @@ namespace VoiceRecorder.Tests
             Assert.Equal(1000, Find<Slider>("mediaSlider").Maximum);
             Assert.Contains("leftTime: -00:01", shown);
             Assert.All(Phone.Page.ApplicationBar.Buttons.Cast<ApplicationBarIconButton>(), button => Assert.True(button.IsEnabled));
+            Assert.False(HeldOpen(newer));
+            Assert.True(HeldOpen(older));
         }
 
         [Fact]

@@ -67,6 +67,7 @@ namespace VoiceRecorder.Tests
             Assert.Equal("VoiceList", PageName);
             Assert.True(received.Wait(5000));
             Assert.Equal(ReadStored(recording), received.Result);
+            Assert.False(HeldOpen(recording));
             listener.Stop();
         }
 

@@ -49,18 +49,18 @@ namespace VoiceRecorder.Object
         }
 
         /// <summary>
-        /// A name whose first character is a CJK ideograph is cut after 10 characters, otherwise
-        /// after 18, and the result is always its first 15 characters plus "...".
+        /// A name whose first character is a CJK ideograph is cut when longer than 10 characters,
+        /// otherwise when longer than 18, to that many characters with "..." as the last three.
         /// </summary>
         public static string formatFileName(string fileName)
         {
             string name = string.Empty;
             int index = 18;
-            Regex reg = new Regex(@"^[\u4e00-\u9fa5]$");
+            Regex reg = new Regex(@"^[\u4e00-\u9fa5]");
             index = (reg.IsMatch(fileName, 0)) ? 10 : 18 ;
             if (fileName.Length > index)
             {
-                name = fileName.Substring(0, 15) + "...";
+                name = fileName.Substring(0, index - 3) + "...";
             }
             else
             {

@@ -212,14 +212,13 @@ namespace System.Windows.Controls
             }
         }
 
-        // The app only sets it to null, which lets go of the stream.
+        // The app only sets it to null, which lets go of the stream; closing it is the app's.
         public Uri Source
         {
             get { return null; }
             set
             {
                 Stop();
-                source?.Dispose();
                 source = null;
                 CurrentState = MediaElementState.Closed;
             }

@@ -61,7 +61,6 @@ namespace Microsoft.Live
                     inputStream.CopyTo(file);
                 }
             }
-            inputStream.Dispose();
             Deployment.Current.Dispatcher.BeginInvoke(() => UploadCompleted?.Invoke(this, new LiveOperationCompletedEventArgs(error)));
         }
     }
