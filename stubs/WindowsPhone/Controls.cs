@@ -180,7 +180,6 @@ namespace System.Windows.Controls
     public class MediaElement : FrameworkElement
     {
         readonly DispatcherTimer clock = new DispatcherTimer { Interval = TimeSpan.FromMilliseconds(20) };
-        Stream source;
         TimeSpan position;
         DateTime started;
 
@@ -212,14 +211,13 @@ namespace System.Windows.Controls
             }
         }
 
-        // The app only sets it to null, which lets go of the stream; closing it is the app's.
+        // The app only sets it to null; the stream it gave SetSource stays the app's to close.
         public Uri Source
         {
             get { return null; }
             set
             {
                 Stop();
-                source = null;
                 CurrentState = MediaElementState.Closed;
             }
         }
@@ -227,7 +225,6 @@ namespace System.Windows.Controls
         public void SetSource(Stream stream)
         {
             clock.Stop();
-            source = stream;
             byte[] header = new byte[44];
             stream.ReadExactly(header);
             double seconds = (double)BitConverter.ToInt32(header, 40) / BitConverter.ToInt32(header, 28);
