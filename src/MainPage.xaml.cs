@@ -279,21 +279,21 @@ namespace VoiceRecorder
 
             stream.Write(encoding.GetBytes("RIFF"), 0, 4);
             // Placeholder for RIFF ChunkSize. UpdateWavHeader writes the real value at offset 4.
-            stream.Write(BitConverter.GetBytes((int)0), 0, 4);
+            stream.Write(BitConverter.GetBytes(0), 0, 4);
             stream.Write(encoding.GetBytes("WAVE"), 0, 4);
             stream.Write(encoding.GetBytes("fmt "), 0, 4);
-            stream.Write(BitConverter.GetBytes((int)16), 0, 4);
+            stream.Write(BitConverter.GetBytes(16), 0, 4);
             stream.Write(BitConverter.GetBytes((short)1), 0, 2);
             stream.Write(BitConverter.GetBytes((short)1), 0, 2);
-            stream.Write(BitConverter.GetBytes((int)sampleRate), 0, 4);
+            stream.Write(BitConverter.GetBytes(sampleRate), 0, 4);
             // Byte rate for 16-bit mono is sampleRate * 2. For example, 16000 Hz gives 32000 bytes
             // per second.
-            stream.Write(BitConverter.GetBytes((int)(sampleRate * 2)), 0, 4);
+            stream.Write(BitConverter.GetBytes(sampleRate * 2), 0, 4);
             stream.Write(BitConverter.GetBytes((short)2), 0, 2);
             stream.Write(BitConverter.GetBytes((short)16), 0, 2);
             stream.Write(encoding.GetBytes("data"), 0, 4);
             // Placeholder for the data size at offset 40. The header ends at byte 44.
-            stream.Write(BitConverter.GetBytes((int)0), 0, 4);
+            stream.Write(BitConverter.GetBytes(0), 0, 4);
         }
 
         //更新wav头
