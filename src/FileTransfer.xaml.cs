@@ -80,11 +80,10 @@ namespace VoiceRecorder
                     else if (net != null)
                     {
                         //创建DnsEndPoint。指定主机和端口
-                        string host = _host;
                         // A non-numeric saved port makes Convert.ToInt32 throw here, before any
                         // socket work starts.
                         int port = Convert.ToInt32(_port);
-                        DnsEndPoint hostEntry = new DnsEndPoint(host,port);
+                        DnsEndPoint hostEntry = new DnsEndPoint(_host,port);
                         //创建Socket，使用TCP协议
 
                         Socket socket = new Socket(AddressFamily.InterNetwork,
@@ -102,7 +101,7 @@ namespace VoiceRecorder
                                 uploadCheckBlk.Text = "正在读取文件";
                                 fileStream = file.OpenFile(fileFullName, FileMode.Open,FileAccess.Read);
                             }
-                            catch (Exception ex)
+                            catch (Exception)
                             {
                                 MessageBox.Show("文件打开失败！请返回重试！", "提示", MessageBoxButton.OK);
                             }
@@ -209,8 +208,7 @@ namespace VoiceRecorder
                         e.SetBuffer(0, e.Buffer.Length);
                         // SendAsync returning false means it finished synchronously and Completed
                         // will not fire, so the handler is called directly.
-                        bool sendResult = socket.SendAsync(e);
-                        if (!sendResult)
+                        if (!socket.SendAsync(e))
                         {
                             SocketAsyncEventArgs_Completed(e.UserToken, e);
                         }

@@ -247,8 +247,7 @@ namespace VoiceRecorder
             // The file name is derived from the duration in ticks, computed from the full stream
             // length including the 44-byte header.
             TimeSpan ts = microphone.GetSampleDuration((int)stream.Length);
-            long timespan = ts.Ticks;
-            String wavName = FileCreater.creatFileName(timespan.ToString());
+            String wavName = FileCreater.creatFileName(ts.Ticks.ToString());
             byte[] bt = stream.ToArray();
             using (IsolatedStorageFile isolatedStorage = IsolatedStorageFile.GetUserStoreForApplication())
             {

@@ -99,7 +99,6 @@ namespace VoiceRecorder
 
         private void UploadFile()
         {
-            String filename = fileFullName;
             strm = null;
             // Disposing the store at the end of this block does not close strm, which is still
             // handed to UploadAsync afterwards.
@@ -108,7 +107,7 @@ namespace VoiceRecorder
                 try
                 {
                     // isolated storage doesn't support a FileAccess of ReadWrite
-                    strm = store.OpenFile(filename, System.IO.FileMode.Open, System.IO.FileAccess.Read);
+                    strm = store.OpenFile(fileFullName, System.IO.FileMode.Open, System.IO.FileAccess.Read);
                 }
                 catch (Exception)
                 {
@@ -127,7 +126,7 @@ namespace VoiceRecorder
             this.client.UploadCompleted += new EventHandler<LiveOperationCompletedEventArgs>(uploadClient_UploadCompleted);
             // Uploads into the root folder of the user's cloud storage, keeping the local file
             // name.
-            this.client.UploadAsync("me/skydrive",filename, strm);
+            this.client.UploadAsync("me/skydrive",fileFullName, strm);
         }
 
         void uploadClient_UploadCompleted(object sender, LiveOperationCompletedEventArgs e)

@@ -34,8 +34,7 @@ namespace VoiceRecorder
             DateTime today = Convert.ToDateTime(date);
             fileDate.Text = "录制于" + today.ToString("yyyy年MM月dd日") + GetDayName(today) + time;
             // Part 3 holds the length in ticks, e.g. 650000000 becomes "1 分 5 秒".
-            string length = UtilObj.formatFileTime(fileFullName.Split(new char[] { '_' })[3]);
-            fileLength.Text = length;
+            fileLength.Text = UtilObj.formatFileTime(fileFullName.Split(new char[] { '_' })[3]);
         }
 
         /// <summary>
@@ -105,7 +104,6 @@ namespace VoiceRecorder
                     // length survive a rename; e.g. "..._650000000_vc.wav" plus "memo" gives
                     // "..._650000000_vcmemo.wav".
                     int index = fileFullName.IndexOf("vc") + 2;
-                    int length = fileFullName.Length;
                     string histroy = fileFullName.Substring(0, index);
                     newFileFullName = histroy + newCustomName + ".wav";
                     try
@@ -118,7 +116,7 @@ namespace VoiceRecorder
                             this.fileFullName = newFileFullName;
                         }
                     }
-                    catch (Exception ex)
+                    catch (Exception)
                     {
                         MessageBox.Show("文件名修改失败！请刷新语音列表后重试！", "提示", MessageBoxButton.OK);
                     }

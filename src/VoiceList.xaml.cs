@@ -63,8 +63,7 @@ namespace VoiceRecorder
                         // name throws here.
                         vrObj.FileDate = name.Split('_')[0];
                         vrObj.FileTime = name.Split('_')[1];
-                        string timelength = UtilObj.formatFileTime(name.Split('_')[3]);
-                        vrObj.FileTimeLength = timelength;
+                        vrObj.FileTimeLength = UtilObj.formatFileTime(name.Split('_')[3]);
                         string customFileName = UtilObj.getFileCustomName(name);
                         vrObj.FileName = UtilObj.formatFileName(customFileName);
                         vrObj.FontColor = "White";

@@ -55,9 +55,8 @@ namespace VoiceRecorder.Object
         public static string formatFileName(string fileName)
         {
             string name = string.Empty;
-            int index = 18;
             Regex reg = new Regex(@"^[\u4e00-\u9fa5]");
-            index = (reg.IsMatch(fileName, 0)) ? 10 : 18 ;
+            int index = (reg.IsMatch(fileName, 0)) ? 10 : 18 ;
             if (fileName.Length > index)
             {
                 name = fileName.Substring(0, index - 3) + "...";
