@@ -101,12 +101,12 @@ namespace VoiceRecorder
         {
             IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
 
-            bool cs;
+            bool allowIdle;
             // TryGetValue returns false when the key is absent, for example before the first-run
             // prompt has stored an answer.
-            if (settings.TryGetValue<bool>("allowIdleRecord", out cs))
+            if (settings.TryGetValue<bool>("allowIdleRecord", out allowIdle))
             {
-                if (cs)
+                if (allowIdle)
                 {
                     // Disabled lets the app keep running under the lock screen, so recording can
                     // continue while the phone is locked.

@@ -38,15 +38,15 @@ namespace VoiceRecorder
         private void LoadSettings()
         {
             IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
-            string host1;
-            if (settings.TryGetValue<string>("fileTransHost", out host1))
+            string host;
+            if (settings.TryGetValue<string>("fileTransHost", out host))
             {
-                _host = host1;
+                _host = host;
             }
-            string port1;
-            if (settings.TryGetValue<string>("fileTransPort", out port1))
+            string port;
+            if (settings.TryGetValue<string>("fileTransPort", out port))
             {
-                _port = port1;
+                _port = port;
             }
         }
 

@@ -74,10 +74,10 @@ namespace VoiceRecorder
         {
             IsolatedStorageSettings settings = IsolatedStorageSettings.ApplicationSettings;
 
-            bool cs;
-            if (settings.TryGetValue<bool>("allowIdleRecord", out cs))
+            bool allowIdle;
+            if (settings.TryGetValue<bool>("allowIdleRecord", out allowIdle))
             {
-                isLockRec = cs;
+                isLockRec = allowIdle;
             }
         }
 
@@ -380,11 +380,11 @@ namespace VoiceRecorder
         //sys progress
         private void setSysTray(String text)
         {
-            ProgressIndicator srp = new Microsoft.Phone.Shell.ProgressIndicator();
-            srp.Text = text;
-            srp.IsIndeterminate = true;
-            srp.IsVisible = true;
-            SystemTray.SetProgressIndicator(this, srp);
+            ProgressIndicator progInd = new Microsoft.Phone.Shell.ProgressIndicator();
+            progInd.Text = text;
+            progInd.IsIndeterminate = true;
+            progInd.IsVisible = true;
+            SystemTray.SetProgressIndicator(this, progInd);
         }
 
         private void showRecImgs()
