@@ -31,8 +31,8 @@ namespace VoiceRecorder
             time = time.Replace("-", ":");
             string customFileName = UtilObj.getFileCustomName(fileFullName);
             fileName.Text = customFileName;
-            DateTime today = Convert.ToDateTime(date);
-            fileDate.Text = "录制于" + today.ToString("yyyy年MM月dd日") + GetDayName(today) + time;
+            DateTime recordDate = Convert.ToDateTime(date);
+            fileDate.Text = "录制于" + recordDate.ToString("yyyy年MM月dd日") + GetDayName(recordDate) + time;
             // Part 3 holds the length in ticks, e.g. 650000000 becomes "1 分 5 秒".
             fileLength.Text = UtilObj.formatFileTime(fileFullName.Split(new char[] { '_' })[3]);
         }
@@ -41,25 +41,25 @@ namespace VoiceRecorder
         /// Returns an empty string only if DayOfWeek were outside Monday..Sunday, which cannot
         /// happen.
         /// </summary>
-        private string GetDayName(DateTime today)
+        private string GetDayName(DateTime recordDate)
         {
-            string todayName = "";
+            string dayName = "";
 
-            if (today.DayOfWeek == DayOfWeek.Monday)
-                todayName = "星期一";
-            if (today.DayOfWeek == DayOfWeek.Tuesday)
-                todayName = "星期二";
-            if (today.DayOfWeek == DayOfWeek.Wednesday)
-                todayName = "星期三";
-            if (today.DayOfWeek == DayOfWeek.Thursday)
-                todayName = "星期四";
-            if (today.DayOfWeek == DayOfWeek.Friday)
-                todayName = "星期五";
-            if (today.DayOfWeek == DayOfWeek.Saturday)
-                todayName = "星期六";
-            if (today.DayOfWeek == DayOfWeek.Sunday)
-                todayName = "星期日";
-            return todayName;
+            if (recordDate.DayOfWeek == DayOfWeek.Monday)
+                dayName = "星期一";
+            if (recordDate.DayOfWeek == DayOfWeek.Tuesday)
+                dayName = "星期二";
+            if (recordDate.DayOfWeek == DayOfWeek.Wednesday)
+                dayName = "星期三";
+            if (recordDate.DayOfWeek == DayOfWeek.Thursday)
+                dayName = "星期四";
+            if (recordDate.DayOfWeek == DayOfWeek.Friday)
+                dayName = "星期五";
+            if (recordDate.DayOfWeek == DayOfWeek.Saturday)
+                dayName = "星期六";
+            if (recordDate.DayOfWeek == DayOfWeek.Sunday)
+                dayName = "星期日";
+            return dayName;
         }
 
         /// <summary>
@@ -104,8 +104,8 @@ namespace VoiceRecorder
                     // length survive a rename; e.g. "..._650000000_vc.wav" plus "memo" gives
                     // "..._650000000_vcmemo.wav".
                     int index = fileFullName.IndexOf("vc") + 2;
-                    string histroy = fileFullName.Substring(0, index);
-                    newFileFullName = histroy + newCustomName + ".wav";
+                    string prefix = fileFullName.Substring(0, index);
+                    newFileFullName = prefix + newCustomName + ".wav";
                     try
                     {
                         // If a file with the new name already exists, nothing is moved and
