@@ -17,7 +17,7 @@ namespace VoiceRecorder
     public partial class VoiceList : PhoneApplicationPage
     {
         IsolatedStorageFile myIsolatedStorage = System.IO.IsolatedStorage.IsolatedStorageFile.GetUserStoreForApplication();
-        VoiceRecordObj pvr;
+        VoiceRecordObj prevVrObj;
 
         bool isPlay = false;
         bool isPause = false;
@@ -25,8 +25,8 @@ namespace VoiceRecorder
 
         Stream stream;
         SoundEffectInstance soundInstance;
-        DispatcherTimer currentPosition = new DispatcherTimer();
-        TimeSpan tm = new TimeSpan(0, 0, 1);
+        DispatcherTimer positionTimer = new DispatcherTimer();
+        TimeSpan oneSecond = new TimeSpan(0, 0, 1);
         string endTimeStr = String.Empty;
 
         public ObservableCollection<VoiceRecordObj> vrList { get; set; }
@@ -89,7 +89,7 @@ namespace VoiceRecorder
         {
             myMediaElement.MediaOpened += new RoutedEventHandler(myMediaElement_MediaOpened);
             myMediaElement.MediaEnded += new RoutedEventHandler(myMediaElement_MediaEnded);
-            currentPosition.Tick += new EventHandler(currentPosition_Tick);
+            positionTimer.Tick += new EventHandler(positionTimer_Tick);
         }
         private void playVoiceFile_Click(object sender, RoutedEventArgs e)
         {
@@ -164,7 +164,7 @@ namespace VoiceRecorder
         /// </summary>
         private void mediaPlay()
         {
-            currentPosition.Start();
+            positionTimer.Start();
             myMediaElement.Play();
             changeBtnBg(curBtn, "pause");
             isPlay = true;
@@ -172,7 +172,7 @@ namespace VoiceRecorder
         }
         private void mediaContinue()
         {
-            currentPosition.Start();
+            positionTimer.Start();
             myMediaElement.Play();
             changeBtnBg(curBtn, "pause");
             isPlay = true;
@@ -183,7 +183,7 @@ namespace VoiceRecorder
             if (myMediaElement != null)
             {
                 myMediaElement.Stop();
-                currentPosition.Stop();
+                positionTimer.Stop();
                 this.mediaSlider.Value = 0;
                 isPlay = false;
                 isPause = false;
@@ -202,7 +202,7 @@ namespace VoiceRecorder
             if (myMediaElement != null)
             {
                 myMediaElement.Pause();
-                currentPosition.Stop();
+                positionTimer.Stop();
                 changeBtnBg(curBtn, "play");
                 isPause = true;
             }
@@ -234,7 +234,7 @@ namespace VoiceRecorder
 
             updateTimeText("00:00", endTimeStr);
         }
-        void currentPosition_Tick(object sender, EventArgs e)
+        void positionTimer_Tick(object sender, EventArgs e)
         {
             this.mediaSlider.Value = (int)myMediaElement.Position.TotalMilliseconds;
             updateCurTime();
@@ -288,9 +288,9 @@ namespace VoiceRecorder
                     if (m_IsolatedStorage.FileExists(fileFullName))
                     {
                         m_IsolatedStorage.DeleteFile(fileFullName);
-                        // The deleted row was highlighted through pvr; clearing it stops the
+                        // The deleted row was highlighted through prevVrObj; clearing it stops the
                         // rebuilt list from recoloring an object that is no longer shown.
-                        pvr = null;
+                        prevVrObj = null;
                         updateTimeText("00:00", "00:00");
                         getFileList();
                     }
@@ -305,15 +305,15 @@ namespace VoiceRecorder
         {
             // Only one row is highlighted at a time: the previous selection goes back to white
             // before the new one turns blue.
-            if (pvr != null)
+            if (prevVrObj != null)
             {
-                pvr.FontColor = "White";
+                prevVrObj.FontColor = "White";
             }
             VoiceRecordObj vrObj = (VoiceRecordObj)voiceListBox.SelectedItem;
             if (vrObj != null)
             {
                 vrObj.FontColor = "#FF1BA1E2";
-                pvr = vrObj;
+                prevVrObj = vrObj;
                 // Choosing a row loads its file but does not play it, so the slider and times show
                 // its length ready to play.
                 mediaStop();
@@ -330,11 +330,11 @@ namespace VoiceRecorder
         /// Relies on the page's application bar having at least three icon buttons in the order
         /// delete, share, transfer.
         /// </summary>
-        private void SetButtonStates(bool deleteEnabled, bool couldUploadEnabled, bool uploadEnabled)
+        private void SetButtonStates(bool deleteEnabled, bool uploadEnabled, bool transferEnabled)
         {
             (this.ApplicationBar.Buttons[0] as ApplicationBarIconButton).IsEnabled = deleteEnabled;
-            (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IsEnabled = couldUploadEnabled;
-            (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = uploadEnabled;
+            (this.ApplicationBar.Buttons[1] as ApplicationBarIconButton).IsEnabled = uploadEnabled;
+            (this.ApplicationBar.Buttons[2] as ApplicationBarIconButton).IsEnabled = transferEnabled;
         }
         private void changeBtnBg(Button btn, string type)
         {
@@ -392,7 +392,7 @@ namespace VoiceRecorder
             {
                 myMediaElement.Play();
             }
-            currentPosition.Start();
+            positionTimer.Start();
         }
         /// <summary>
         /// While dragging, updates stop and playback pauses, so the position follows the finger and
@@ -400,7 +400,7 @@ namespace VoiceRecorder
         /// </summary>
         private void mediaSlider_MouseMove(object sender, System.Windows.Input.MouseEventArgs e)
         {
-            currentPosition.Stop();
+            positionTimer.Stop();
             myMediaElement.Pause();
             TimeSpan ts = TimeSpan.FromMilliseconds(mediaSlider.Value);
             myMediaElement.Position = ts;
@@ -417,7 +417,7 @@ namespace VoiceRecorder
                 sT = myMediaElement.Position.ToString(@"mm\:ss");
                 // One extra second is added to the remaining time: at 2:04 of a 2:05 clip it shows
                 // "-00:02" rather than "-00:01".
-                lT = "-" + (myMediaElement.NaturalDuration.TimeSpan + tm - myMediaElement.Position).ToString(@"mm\:ss");
+                lT = "-" + (myMediaElement.NaturalDuration.TimeSpan + oneSecond - myMediaElement.Position).ToString(@"mm\:ss");
                 updateTimeText(sT, lT);
             }
         }
