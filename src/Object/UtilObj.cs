@@ -56,10 +56,10 @@ namespace VoiceRecorder.Object
         {
             string name = string.Empty;
             Regex reg = new Regex(@"^[\u4e00-\u9fa5]");
-            int index = (reg.IsMatch(fileName, 0)) ? 10 : 18 ;
-            if (fileName.Length > index)
+            int maxLength = (reg.IsMatch(fileName, 0)) ? 10 : 18 ;
+            if (fileName.Length > maxLength)
             {
-                name = fileName.Substring(0, index - 3) + "...";
+                name = fileName.Substring(0, maxLength - 3) + "...";
             }
             else
             {
